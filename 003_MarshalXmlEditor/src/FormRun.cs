@@ -33,6 +33,16 @@ namespace Marshal.XmlEditor {
       buttonClose.Enabled = false;
     }
 
+    private void FormRun_Shown(object sender, EventArgs e) {
+      try {
+        new Traverse(configuration).Run(new System.IO.DirectoryInfo(directoryFullName), UpdateStatus);
+      }
+      catch (Exception ex) {
+        MessageBox.Show(ex.Message, "Error running batch editor", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+      }
+      buttonClose.Enabled = true;
+    }
+
     protected override void Dispose(bool disposing) {
       if (disposing && components != null) {
         components.Dispose();
