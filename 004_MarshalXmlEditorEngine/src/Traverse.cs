@@ -146,7 +146,7 @@ namespace Marshal.XmlEditor.Engine
 
         protected virtual void RunOperations(Cursor cursor, FileInfo file)
         {
-            using (Document document = new Document(file, _namespaces, _ignoreChanges, _listener.GetCodeObject()))
+            Document document = new Document(file, _namespaces, _ignoreChanges, _listener.GetCodeObject());
             {
                 // With no document namespace configured, every file is processed; otherwise the
                 // root element's namespace must match exactly.
