@@ -42,7 +42,7 @@ namespace Marshal.Tests
             var db = new IEvent(Helpers.ConnectionString);
             var eventId = db.GetEventByName(name).ID;
 
-            var blank = events.LatestSignal("1");
+            var blank = events.LatestSignal(name);
             Assert.Equal(0L, blank.ID);
             Assert.Equal(eventId, blank.EventID);
             Assert.Equal("orderChanged", blank.Name);
@@ -50,16 +50,16 @@ namespace Marshal.Tests
             var first = Signal(events, blank, "2024-01-02", "OK");
             Assert.Equal("2024-01-02", db.GetEvent(eventId).NextFilter);
             Assert.Equal("2024-01-02", events.NextFilter);
-            var second = Signal(events, events.LatestSignal("1"), "2024-01-03", "failed");
+            var second = Signal(events, events.LatestSignal(name), "2024-01-03", "failed");
 
-            var latest = events.LatestSignal("1");
+            var latest = events.LatestSignal(name);
             Assert.Equal(second, latest.ID);
             Assert.True(second > first);
             Assert.Equal("failed", latest.Result);
             Assert.Equal("new", latest.State);
             Assert.Equal("http://localhost/hook", latest.Url);
             Assert.Equal("OK", db.GetSignal(first).Result);
-            Assert.Equal(0L, events.LatestSignal("2").ID);
+            Assert.Equal(0L, events.LatestSignal(name + "-2").ID);
         }
 
         static long Signal(EventDatabase events, returnListSignalByNameIdentity signal, string filter, string result)
