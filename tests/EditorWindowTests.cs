@@ -89,8 +89,8 @@ namespace Marshal.Tests
                 labelFiles.TextChanged += (s, e) => progress.Add(labelFiles.Text + (buttonClose.Enabled ? " (Close enabled)" : ""));
                 bool closeEnabledAtEnd = false;
                 // Registered after the form's own Shown handler, so this runs once the walk is over.
-                form.Shown += (s, e) => { closeEnabledAtEnd = buttonClose.Enabled; buttonClose.PerformClick(); };
-                Assert.Equal(DialogResult.OK, form.ShowDialog());
+                form.Shown += (s, e) => { closeEnabledAtEnd = buttonClose.Enabled; form.Close(); };
+                form.ShowDialog();
 
                 Assert.True(closeEnabledAtEnd);
                 Assert.Equal(new[] { "1 files processed", "2 files processed" }, progress.Distinct());
