@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Xml;
 
 namespace Marshal.Tests
 {
     /// <summary>A CustomCode plug-in: stamps each node with the client data and hands a new child to the steps below.</summary>
-    [Description("Stamps nodes")]
     public class StampPlugin
     {
         public bool Perform(XmlNode node, XmlNamespaceManager manager, List<XmlNode> extra, string clientData, string fileName)
