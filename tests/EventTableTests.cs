@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Linq;
 using signal.DB.IEvent;
 using Xunit;
@@ -65,15 +66,24 @@ namespace Marshal.Tests
             Assert.Empty(db.ListSignalByEvent(null, eventId));
         }
 
+        /// <summary>The call fails with the message and leaves the connection it opened closed.</summary>
+        void Fails(string message, Action call)
+        {
+            Assert.Equal(message, Assert.Throws<Exception>(call).Message);
+            Assert.Equal(ConnectionState.Closed, db.DbConnection.State);
+        }
+
         [Fact]
         public void CallsOnOneRowFailUnlessExactlyOneRowIsFound()
         {
             var unknown = db.NewEvent(name) + 1000000;
-            Assert.Equal("Operation selected no rows!", Assert.Throws<Exception>(() => db.GetEvent(unknown)).Message);
-            Assert.Equal("Operation selected no rows!", Assert.Throws<Exception>(() => db.GetSignal(unknown)).Message);
-            Assert.Equal("Delete resulted in 0 objects being deleted!", Assert.Throws<Exception>(() => db.DeleteEvent(unknown)).Message);
-            Assert.Equal("Update resulted in 0 objects being updated!", Assert.Throws<Exception>(() => db.SetEventNextFilter(unknown, "f")).Message);
-            Assert.Equal("Update resulted in 0 objects being updated!", Assert.Throws<Exception>(() => db.SetSignalSent(unknown, "OK")).Message);
+            Fails("Operation selected no rows!", () => db.GetEvent(unknown));
+            Fails("Operation selected no rows!", () => db.GetSignal(unknown));
+            Fails("Delete resulted in 0 objects being deleted!", () => db.DeleteEvent(unknown));
+            Fails("Delete resulted in 0 objects being deleted!", () => db.DeleteSignal(unknown));
+            Fails("Update resulted in 0 objects being updated!", () => db.SetEvent(unknown, name, null, null));
+            Fails("Update resulted in 0 objects being updated!", () => db.SetEventNextFilter(unknown, "f"));
+            Fails("Update resulted in 0 objects being updated!", () => db.SetSignalSent(unknown, "OK"));
 
             db.NewEvent(name);
             Assert.Equal("Scalar operation did not return one row!", Assert.Throws<Exception>(() => db.GetEventByName(name)).Message);

@@ -18,11 +18,13 @@ namespace Marshal.Signaller
             this._evt = new returnGetEventByName() { ID = 0L, LastScan = null, Name = _definition.name, NextFilter = sd.filter.xpath != null ? sd.filter.fallback : null };
             try
             {
-                // Any failure of the lookup, not only a missing row, falls through to creating a
-                // new event row.
                 _evt = new signal.DB.IEvent.IEvent(sd.database).GetEventByName(_evt.Name);
             }
             catch (Exception) {
+                // Only a missing row leads to creating one; any other failure of the lookup, such as
+                // a duplicate name or a query error, is passed on.
+                if (new signal.DB.IEvent.IEvent(sd.database).ListEventByName(1, _evt.Name).Length != 0)
+                    throw;
                 // The row is created with the seeded NextFilter, and only the returned ID is kept.
                 _evt.ID = new signal.DB.IEvent.IEvent(sd.database).NewEventNextFilter(_evt.Name, _evt.NextFilter);
             }

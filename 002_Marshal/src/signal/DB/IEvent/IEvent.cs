@@ -99,6 +99,7 @@ namespace signal.DB.IEvent {
                     }
                     c.CommandText = "SET sql_mode = \'ANSI\'";
                     c.ExecuteNonQuery();
+                    c.Dispose();
                 }
             }
         }
@@ -149,6 +150,8 @@ namespace signal.DB.IEvent {
             // The null check happens after the SQL is built but before any parameter is bound, so
             // nothing runs against the database when it fails.
             if ((Name == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Name must not be null!");
             }
             // ODBC binds parameters by position. The name only serves as a key in Parameters, and
@@ -159,6 +162,8 @@ namespace signal.DB.IEvent {
             // LAST_INSERT_ID is per connection, so it must run on this same connection right after
             // the insert. It is not inside the insert batch.
             if (this._dbConnection.Driver.ToLower().StartsWith("myodbc")) {
+                dr.Close();
+                cmd.Dispose();
                 cmd = this._dbConnection.CreateCommand();
                 if ((this._dbTransaction != null)) {
                     cmd.Transaction = this._dbTransaction;
@@ -172,13 +177,13 @@ namespace signal.DB.IEvent {
             // drivers report the identity type differently.
             rv = (dr.IsDBNull(0) ? 0 : (typeof(long).Equals(dr.GetFieldType(0)) ? dr.GetInt64(0) : dr.GetInt32(0)));
             dr.Close();
+            dr.Dispose();
+            cmd.Dispose();
+            this.DBClose();
             // The throw happens after the insert statement has already executed.
             if ((rv == 0)) {
                 throw new System.Exception("Insert operation failed!");
             }
-            dr.Dispose();
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
         
@@ -197,11 +202,11 @@ namespace signal.DB.IEvent {
             // the same connection.
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
+            cmd.Dispose();
+            this.DBClose();
             if ((rv != 1)) {
                 throw new System.Exception(("Delete resulted in " + (rv.ToString() + " objects being deleted!")));
             }
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
         
@@ -253,13 +258,13 @@ namespace signal.DB.IEvent {
             }
             dr.Close();
             dr.Dispose();
-            // Fails for zero rows and for more than one row alike. The reader is already closed at
-            // this point.
+            cmd.Dispose();
+            this.DBClose();
+            // Fails for zero rows and for more than one row alike. The reader, the command and a
+            // connection opened here are already closed at this point.
             if ((cnt != 1)) {
                 throw new System.Exception("Operation selected no rows!");
             }
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
         
@@ -274,6 +279,8 @@ namespace signal.DB.IEvent {
             cmd.CommandText = "update \"t_signal_u_Event\" set \"c_u_Name\"=?,\"c_u_NextFilter\"=?,\"c_u_LastScan\"=? whe" +
                 "re \"c_id\" = ?";
             if ((Name == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Name must not be null!");
             }
             // Parameters are added in the same order as the ? markers in the SET list and then the
@@ -290,11 +297,11 @@ namespace signal.DB.IEvent {
             cmd.Parameters["c_id"].Value = ((object)(ID));
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
+            cmd.Dispose();
+            this.DBClose();
             if ((rv != 1)) {
                 throw new System.Exception(("Update resulted in " + (rv.ToString() + " objects being updated!")));
             }
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
         
@@ -447,11 +454,15 @@ namespace signal.DB.IEvent {
                 cmd.CommandText = (cmd.CommandText + "; SELECT lastval();");
             }
             if ((Name == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Name must not be null!");
             }
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
             cmd.Parameters["c_u_Name"].Value = ((object)(Name));
             if ((Url == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Url must not be null!");
             }
             cmd.Parameters.Add("c_u_Url", System.Data.Odbc.OdbcType.NVarChar, 400);
@@ -459,6 +470,8 @@ namespace signal.DB.IEvent {
             cmd.Parameters.Add("c_u_Raised", System.Data.Odbc.OdbcType.DateTime);
             cmd.Parameters["c_u_Raised"].Value = ((object)(Raised));
             if ((Identity == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Identity must not be null!");
             }
             cmd.Parameters.Add("c_u_Identity", System.Data.Odbc.OdbcType.NVarChar, 255);
@@ -471,6 +484,8 @@ namespace signal.DB.IEvent {
             // As in NewEvent, the MySQL ID comes from a second command on the same connection,
             // which must directly follow the insert.
             if (this._dbConnection.Driver.ToLower().StartsWith("myodbc")) {
+                dr.Close();
+                cmd.Dispose();
                 cmd = this._dbConnection.CreateCommand();
                 if ((this._dbTransaction != null)) {
                     cmd.Transaction = this._dbTransaction;
@@ -481,12 +496,12 @@ namespace signal.DB.IEvent {
             dr.Read();
             rv = (dr.IsDBNull(0) ? 0 : (typeof(long).Equals(dr.GetFieldType(0)) ? dr.GetInt64(0) : dr.GetInt32(0)));
             dr.Close();
-            if ((rv == 0)) {
-                throw new System.Exception("Insert operation failed!");
-            }
             dr.Dispose();
             cmd.Dispose();
             this.DBClose();
+            if ((rv == 0)) {
+                throw new System.Exception("Insert operation failed!");
+            }
             return rv;
         }
         
@@ -502,11 +517,11 @@ namespace signal.DB.IEvent {
             cmd.Parameters["c_id"].Value = ((object)(ID));
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
+            cmd.Dispose();
+            this.DBClose();
             if ((rv != 1)) {
                 throw new System.Exception(("Delete resulted in " + (rv.ToString() + " objects being deleted!")));
             }
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
         
@@ -581,11 +596,11 @@ namespace signal.DB.IEvent {
             }
             dr.Close();
             dr.Dispose();
+            cmd.Dispose();
+            this.DBClose();
             if ((cnt != 1)) {
                 throw new System.Exception("Operation selected no rows!");
             }
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
         
@@ -600,11 +615,15 @@ namespace signal.DB.IEvent {
             cmd.CommandText = "update \"t_signal_u_Signal\" set \"c_u_Name\"=?,\"c_u_Url\"=?,\"c_u_Raised\"=?,\"c_u_Resul" +
                 "t\"=?,\"c_u_Identity\"=?,\"c_u_State\"=?,\"c_r_Event\"=? where \"c_id\" = ?";
             if ((Name == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Name must not be null!");
             }
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
             cmd.Parameters["c_u_Name"].Value = ((object)(Name));
             if ((Url == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Url must not be null!");
             }
             cmd.Parameters.Add("c_u_Url", System.Data.Odbc.OdbcType.NVarChar, 400);
@@ -615,6 +634,8 @@ namespace signal.DB.IEvent {
             cmd.Parameters.Add("c_u_Result", System.Data.Odbc.OdbcType.NVarChar, 50);
             cmd.Parameters["c_u_Result"].Value = ((Result == null) ? ((object)(System.DBNull.Value)) : ((object)(Result)));
             if ((Identity == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Identity must not be null!");
             }
             cmd.Parameters.Add("c_u_Identity", System.Data.Odbc.OdbcType.NVarChar, 255);
@@ -627,11 +648,11 @@ namespace signal.DB.IEvent {
             cmd.Parameters["c_id"].Value = ((object)(ID));
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
+            cmd.Dispose();
+            this.DBClose();
             if ((rv != 1)) {
                 throw new System.Exception(("Update resulted in " + (rv.ToString() + " objects being updated!")));
             }
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
         
@@ -917,11 +938,11 @@ namespace signal.DB.IEvent {
             cmd.Parameters["c_id"].Value = ((object)(ID));
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
+            cmd.Dispose();
+            this.DBClose();
             if ((rv != 1)) {
                 throw new System.Exception(("Update resulted in " + (rv.ToString() + " objects being updated!")));
             }
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
         
@@ -940,11 +961,11 @@ namespace signal.DB.IEvent {
             cmd.Parameters["c_id"].Value = ((object)(ID));
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
+            cmd.Dispose();
+            this.DBClose();
             if ((rv != 1)) {
                 throw new System.Exception(("Update resulted in " + (rv.ToString() + " objects being updated!")));
             }
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
         
@@ -964,6 +985,8 @@ namespace signal.DB.IEvent {
                 cmd.CommandText = (cmd.CommandText + "; SELECT lastval();");
             }
             if ((Name == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Name must not be null!");
             }
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
@@ -972,6 +995,8 @@ namespace signal.DB.IEvent {
             cmd.Parameters["c_u_NextFilter"].Value = ((NextFilter == null) ? ((object)(System.DBNull.Value)) : ((object)(NextFilter)));
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             if (this._dbConnection.Driver.ToLower().StartsWith("myodbc")) {
+                dr.Close();
+                cmd.Dispose();
                 cmd = this._dbConnection.CreateCommand();
                 if ((this._dbTransaction != null)) {
                     cmd.Transaction = this._dbTransaction;
@@ -982,12 +1007,12 @@ namespace signal.DB.IEvent {
             dr.Read();
             rv = (dr.IsDBNull(0) ? 0 : (typeof(long).Equals(dr.GetFieldType(0)) ? dr.GetInt64(0) : dr.GetInt32(0)));
             dr.Close();
-            if ((rv == 0)) {
-                throw new System.Exception("Insert operation failed!");
-            }
             dr.Dispose();
             cmd.Dispose();
             this.DBClose();
+            if ((rv == 0)) {
+                throw new System.Exception("Insert operation failed!");
+            }
             return rv;
         }
         
@@ -1042,11 +1067,15 @@ namespace signal.DB.IEvent {
                 cmd.CommandText = (cmd.CommandText + "; SELECT lastval();");
             }
             if ((Name == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Name must not be null!");
             }
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
             cmd.Parameters["c_u_Name"].Value = ((object)(Name));
             if ((Url == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Url must not be null!");
             }
             cmd.Parameters.Add("c_u_Url", System.Data.Odbc.OdbcType.NVarChar, 400);
@@ -1054,6 +1083,8 @@ namespace signal.DB.IEvent {
             cmd.Parameters.Add("c_u_Raised", System.Data.Odbc.OdbcType.DateTime);
             cmd.Parameters["c_u_Raised"].Value = ((object)(Raised));
             if ((Identity == null)) {
+                cmd.Dispose();
+                this.DBClose();
                 throw new System.Exception("Identity must not be null!");
             }
             cmd.Parameters.Add("c_u_Identity", System.Data.Odbc.OdbcType.NVarChar, 255);
@@ -1064,6 +1095,8 @@ namespace signal.DB.IEvent {
             cmd.Parameters["c_r_Event"].Value = ((object)(EventID));
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             if (this._dbConnection.Driver.ToLower().StartsWith("myodbc")) {
+                dr.Close();
+                cmd.Dispose();
                 cmd = this._dbConnection.CreateCommand();
                 if ((this._dbTransaction != null)) {
                     cmd.Transaction = this._dbTransaction;
@@ -1074,12 +1107,12 @@ namespace signal.DB.IEvent {
             dr.Read();
             rv = (dr.IsDBNull(0) ? 0 : (typeof(long).Equals(dr.GetFieldType(0)) ? dr.GetInt64(0) : dr.GetInt32(0)));
             dr.Close();
-            if ((rv == 0)) {
-                throw new System.Exception("Insert operation failed!");
-            }
             dr.Dispose();
             cmd.Dispose();
             this.DBClose();
+            if ((rv == 0)) {
+                throw new System.Exception("Insert operation failed!");
+            }
             return rv;
         }
         
@@ -1098,11 +1131,11 @@ namespace signal.DB.IEvent {
             cmd.Parameters["c_id"].Value = ((object)(ID));
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
+            cmd.Dispose();
+            this.DBClose();
             if ((rv != 1)) {
                 throw new System.Exception(("Update resulted in " + (rv.ToString() + " objects being updated!")));
             }
-            cmd.Dispose();
-            this.DBClose();
             return rv;
         }
     }
