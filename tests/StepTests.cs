@@ -74,7 +74,7 @@ namespace Marshal.Tests
         [Fact]
         public void DatabaseStepRunsOneStatementPerNode()
         {
-            var name = "db-" + Guid.NewGuid().ToString("N");
+            var name = "db-\U0001F600-" + Guid.NewGuid().ToString("N");
             var db = "api='ODBC' connection='" + Helpers.ConnectionString + "' ";
             var doc = Edit("<doc><person id='7'><name>" + name + "</name></person><person id='8'><name>" + name + "</name></person></doc>",
                 "<FindNodes xpath='person'>" +
@@ -100,15 +100,17 @@ namespace Marshal.Tests
             Helpers.Write(Path.Combine(root, "report.doc"), "text");
             Helpers.Write(Path.Combine(root, "report.pdf"), "an older pdf");
             Helpers.Write(Path.Combine(root, "sheet.xls"), "cells");
-            var file = Helpers.Write(Path.Combine(root, "doc.xml"), "<doc><file href='report.doc'/><file href='sheet.xls'/><stamp>Case 42</stamp></doc>");
+            Helpers.Write(Path.Combine(root, "memo.DOCX"), "memo");
+            var file = Helpers.Write(Path.Combine(root, "doc.xml"), "<doc><file href='report.doc'/><file href='sheet.xls'/><file href='memo.DOCX'/><stamp>Case 42</stamp></doc>");
 
             BatchTests.Run(root, BatchTests.Config(Helpers.TempDir(),
                 "<FindNodes xpath='file/@href'><GeneratePDFA executable='" + converter + "' stamp='../../stamp' fileTypes='.doc, docx' position='AsSibling'/></FindNodes>"));
 
-            var pdfa = XElement.Load(file).Elements("pdfa").Single();
+            var pdfas = XElement.Load(file).Elements("pdfa").ToList();
+            var pdfa = pdfas[0];
             XNamespace xlink = "http://www.w3.org/1999/xlink";
             var pdf = Path.Combine(root, "report1.pdf");
-            Assert.Equal("./report1.pdf", (string)pdfa.Attribute(xlink + "href"));
+            Assert.Equal(new[] { "./report1.pdf", "./memo.pdf" }, pdfas.Select(p => (string)p.Attribute(xlink + "href")));
             Assert.Equal("report1.pdf", (string)pdfa.Attribute(xlink + "title"));
             Assert.Equal(new FileInfo(pdf).Length.ToString(), (string)pdfa.Attribute("Size"));
             Assert.Equal(BitConverter.ToString(MD5.Create().ComputeHash(File.ReadAllBytes(pdf))).Replace("-", ""), (string)pdfa.Attribute("MD5Hash"));

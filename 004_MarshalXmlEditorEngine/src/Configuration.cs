@@ -251,64 +251,69 @@ namespace Marshal.XmlEditor.Engine
         _fileName = fileName ?? _fileName;
 
         System.Xml.XmlTextWriter writer = new XmlTextWriter(_fileName, System.Text.Encoding.UTF8);
-        writer.Formatting = Formatting.Indented;
-
-        writer.WriteStartDocument();
-
-            // Every element is written in the configuration namespace, because Load finds children
-            // only through the "p" prefix bound to that namespace.
-            writer.WriteStartElement("Configuration", Operation.configNamespaceUri);
-        // Written as "True"/"False", which bool.Parse in Load accepts.
-        writer.WriteAttributeString("aipOnly", _aipOnly ? bool.TrueString : bool.FalseString); 
-        writer.WriteAttributeString("flat", _flat ? bool.TrueString : bool.FalseString); 
-        if (!string.IsNullOrEmpty(_documentNamespace))
+        try
         {
-            writer.WriteAttributeString("documentNamespace", _documentNamespace); 
-        }
-        writer.WriteAttributeString("pattern", m_pattern); 
+            writer.Formatting = Formatting.Indented;
 
-        writer.WriteStartElement("Namespaces", Operation.configNamespaceUri);
-        {
-            m_namespaces.ForEach(
-                    delegate(string prefix, string uri)
-                    {
-                        writer.WriteStartElement("PrefixUriPair", Operation.configNamespaceUri);
-                        writer.WriteAttributeString("prefix", prefix);
-                        writer.WriteAttributeString("uri", uri);
-                        writer.WriteEndElement();
-                    });
-        }
-        writer.WriteEndElement();
+            writer.WriteStartDocument();
 
-        // A listener with no assembly or class name is still written, with empty attributes.
-        if (_customListener != null)
-        {
-            writer.WriteStartElement("Listener", Operation.configNamespaceUri);
-            writer.WriteAttributeString("assemblyFile", _customListener.AssemblyFile);
-            writer.WriteAttributeString("className", _customListener.ClassName);
-            // Client data is omitted when empty, so Load leaves it null rather than empty.
-            if (!string.IsNullOrEmpty(_customListener.ClientData))
+                // Every element is written in the configuration namespace, because Load finds children
+                // only through the "p" prefix bound to that namespace.
+                writer.WriteStartElement("Configuration", Operation.configNamespaceUri);
+            // Written as "True"/"False", which bool.Parse in Load accepts.
+            writer.WriteAttributeString("aipOnly", _aipOnly ? bool.TrueString : bool.FalseString); 
+            writer.WriteAttributeString("flat", _flat ? bool.TrueString : bool.FalseString); 
+            if (!string.IsNullOrEmpty(_documentNamespace))
             {
-                writer.WriteAttributeString("clientData", _customListener.ClientData);
+                writer.WriteAttributeString("documentNamespace", _documentNamespace); 
+            }
+            writer.WriteAttributeString("pattern", m_pattern); 
+
+            writer.WriteStartElement("Namespaces", Operation.configNamespaceUri);
+            {
+                m_namespaces.ForEach(
+                        delegate(string prefix, string uri)
+                        {
+                            writer.WriteStartElement("PrefixUriPair", Operation.configNamespaceUri);
+                            writer.WriteAttributeString("prefix", prefix);
+                            writer.WriteAttributeString("uri", uri);
+                            writer.WriteEndElement();
+                        });
             }
             writer.WriteEndElement();
-        }
 
-            writer.WriteStartElement("Operations", Operation.configNamespaceUri);
-        foreach (Operation operation in m_rootOperations)
+            // A listener with no assembly or class name is still written, with empty attributes.
+            if (_customListener != null)
+            {
+                writer.WriteStartElement("Listener", Operation.configNamespaceUri);
+                writer.WriteAttributeString("assemblyFile", _customListener.AssemblyFile);
+                writer.WriteAttributeString("className", _customListener.ClassName);
+                // Client data is omitted when empty, so Load leaves it null rather than empty.
+                if (!string.IsNullOrEmpty(_customListener.ClientData))
+                {
+                    writer.WriteAttributeString("clientData", _customListener.ClientData);
+                }
+                writer.WriteEndElement();
+            }
+
+                writer.WriteStartElement("Operations", Operation.configNamespaceUri);
+            foreach (Operation operation in m_rootOperations)
+            {
+                operation.Save(writer);
+            }
+            writer.WriteEndElement();
+
+            writer.WriteEndElement();
+
+            writer.WriteEndDocument();
+
+            writer.Flush();
+        }
+        finally
         {
-            operation.Save(writer);
+            // Closed even when writing fails, so the file is not left locked.
+            writer.Close();
         }
-        writer.WriteEndElement();
-
-        writer.WriteEndElement();
-
-        writer.WriteEndDocument();
-
-        writer.Flush();
-        // Not in a using or finally block, so an exception while writing leaves the file handle
-        // open until finalization.
-        writer.Close();
     }
 
     /// <summary>

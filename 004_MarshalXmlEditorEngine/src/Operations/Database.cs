@@ -398,7 +398,8 @@ namespace Marshal.XmlEditor.Engine.Operations
 		{
 			// From xml spec valid chars: 
 			// #x9 | #xA | #xD | [#x20-#xD7FF] | [#xE000-#xFFFD] | [#x10000-#x10FFFF]     
-			string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\u10000-\u10FFFF]";
+			// A string holds the last range as surrogate pairs: only unpaired surrogates are removed.
+			string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]";
 			return System.Text.RegularExpressions.Regex.Replace(text, re, "");
 		}
 

@@ -160,20 +160,24 @@ namespace Marshal.XmlEditor.Engine.Operations
         {
 			var res = new List<XmlNode>();
 			var extensions = new List<string>();
-			// FileTypes must be set: a null value throws here. Entries are trimmed and lose a
-			// leading dot, so ".doc, docx" matches both.
+			// FileTypes must be set: a null value throws here. Entries are trimmed, lose a leading
+			// dot and are compared in lower case, so ".doc, docx" matches both, and DOCX too.
 			foreach (var e in _fileTypes.Split(','))
-				extensions.Add(e.Trim().TrimStart('.'));
+				extensions.Add(e.Trim().TrimStart('.').ToLowerInvariant());
 			if (node != null)
 			{
 				string originalFile = node is XmlElement ? (node as XmlElement).InnerText : node is XmlAttribute ? node.Value : null;
-				if (!String.IsNullOrWhiteSpace(originalFile) && extensions.Contains(Path.GetExtension(originalFile).TrimStart('.')))
+				if (!String.IsNullOrWhiteSpace(originalFile) && extensions.Contains(Path.GetExtension(originalFile).TrimStart('.').ToLowerInvariant()))
 				{
 					// Only the file name is kept; the file is always looked up in the folder of
 					// the XML document.
 					originalFile = Path.Combine(document.Info.DirectoryName, Path.GetFileName(originalFile));
 					if (!File.Exists(originalFile))
 						throw new FileNotFoundException(string.Format("The input file [{0}] is missing!", originalFile));
+					// The root element has no parent element to take a sibling: stop before converting.
+					var originalElement = node is XmlAttribute ? (node as XmlAttribute).OwnerElement : node;
+					if (_elementPosition != PositionOfCopy.AsChild && !(originalElement.ParentNode is XmlElement))
+						throw new InvalidOperationException(string.Format("The {0} element can't be placed beside the root element [{1}]!", _elementName, originalElement.Name));
 					string outputFile = MakeOutputName(originalFile);
 					var stampXPathNode = !String.IsNullOrWhiteSpace(_stampXPath) ? node.SelectSingleNode(_stampXPath, document.Manager) : null;
 					var stampMessage = stampXPathNode is XmlElement ? (stampXPathNode as XmlElement).InnerText : stampXPathNode is XmlAttribute ? stampXPathNode.Value : null;

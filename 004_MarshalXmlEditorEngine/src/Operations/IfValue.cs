@@ -12,7 +12,7 @@ namespace Marshal.XmlEditor.Engine.Operations
     /// </summary>
     public class IfValue : Operation
     {
-        protected string _regex;
+        protected string _regex = String.Empty;
         protected bool _matches = true;
         
         [Category("IfValue"), DisplayName("Regular expression"), Description("Regular expression to check against.")]

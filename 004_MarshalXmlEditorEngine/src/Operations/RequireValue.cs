@@ -12,7 +12,7 @@ namespace Marshal.XmlEditor.Engine.Operations
     /// </summary>
     public class RequireValue : Operation
     {
-        protected string _regex;
+        protected string _regex = String.Empty;
         /// <summary>
         /// Only {0} (regex) and {1} (value) get arguments here; a message using {2} or {3} makes
         /// String.Format throw FormatException.
