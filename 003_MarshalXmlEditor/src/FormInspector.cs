@@ -54,6 +54,7 @@ namespace Marshal.XmlEditor
 					MessageBox.Show(string.Format("The file {0} could not be loaded:\r\n\r\n{1}", dlogOpen.FileName, ex.Message), "Error loading assembly", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				}
 			}
+			dlogOpen.Dispose();
 		}
 		/// <summary>
 		/// Rebuilds the whole report page on every selection change; with nothing selected the page
