@@ -10,11 +10,11 @@ namespace Marshal.Signaller.Scan
             {
                 // With no argument, args[0] throws and the catch below sets exit code 1.
                 var filterXml = new FilterXML(args[0]);
-                var signaller = new SignalDefinition(filterXml.GetSignalDefinition());
-                var nextFilter = new EventDatabase(signaller);
+                var definition = new SignalDefinition(filterXml.GetSignalDefinition());
+                var eventDatabase = new EventDatabase(definition);
                 // The next search start is written to the file before any events are scanned.
-                filterXml.UpdateFilter(signaller.filter, nextFilter.NextFilter);
-                nextFilter.BeforeScanning();
+                filterXml.UpdateFilter(definition.filter, eventDatabase.NextFilter);
+                eventDatabase.BeforeScanning();
             }
             catch (Exception e)
             {
