@@ -143,13 +143,13 @@ namespace Marshal.XmlEditor.Engine.Operations
         {
             // Looks in the Program Files folder first, then the x86 one; if neither holds the
             // program, Executable stays null until configured.
-            var pf32 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"RISE to Galletia Software\Marshal OAIS PDFA\Marshal.OAIS.PDFA.exe");
-            var pf64 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), @"RISE to Galletia Software\Marshal OAIS PDFA\Marshal.OAIS.PDFA.exe");
+            var programFiles = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"RISE to Galletia Software\Marshal OAIS PDFA\Marshal.OAIS.PDFA.exe");
+            var programFilesX86 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), @"RISE to Galletia Software\Marshal OAIS PDFA\Marshal.OAIS.PDFA.exe");
 
-            if (File.Exists(pf32))
-                _executable = pf32;
-            else if (File.Exists(pf64))
-                _executable = pf64;
+            if (File.Exists(programFiles))
+                _executable = programFiles;
+            else if (File.Exists(programFilesX86))
+                _executable = programFilesX86;
         }
 
         #endregion
