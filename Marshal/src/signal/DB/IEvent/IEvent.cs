@@ -157,7 +157,7 @@ namespace signal.DB.IEvent {
             // ODBC binds parameters by position. The name only serves as a key in Parameters, and
             // the order of Add calls must match the order of the ? markers.
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
-            cmd.Parameters["c_u_Name"].Value = ((object)(Name));
+            cmd.Parameters["c_u_Name"].Value = Name;
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             // LAST_INSERT_ID is per connection, so it must run on this same connection right after
             // the insert. It is not inside the insert batch.
@@ -197,7 +197,7 @@ namespace signal.DB.IEvent {
             System.Data.Odbc.OdbcCommand cmd = this.DBCreateCommand();
             cmd.CommandText = "delete from \"t_signal_u_Event\" where \"c_id\" = ?";
             cmd.Parameters.Add("c_id", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_id"].Value = ((object)(ID));
+            cmd.Parameters["c_id"].Value = ID;
             // The command is already on this connection through DBCreateCommand. This line re-sets
             // the same connection.
             cmd.Connection = this._dbConnection;
@@ -221,7 +221,7 @@ namespace signal.DB.IEvent {
             cmd.CommandText = "select \"c_id\",\"c_u_Name\",\"c_u_NextFilter\",\"c_u_LastScan\" from \"t_signal_u_Event\" where \"c_id" +
                 "\"= ?";
             cmd.Parameters.Add("c_id", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_id"].Value = ((object)(ID));
+            cmd.Parameters["c_id"].Value = ID;
             cmd.Connection = this._dbConnection;
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             int cnt = 0;
@@ -286,15 +286,15 @@ namespace signal.DB.IEvent {
             // Parameters are added in the same order as the ? markers in the SET list and then the
             // WHERE clause. Reordering either one swaps the values written.
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
-            cmd.Parameters["c_u_Name"].Value = ((object)(Name));
+            cmd.Parameters["c_u_Name"].Value = Name;
             cmd.Parameters.Add("c_u_NextFilter", System.Data.Odbc.OdbcType.NVarChar, 255);
-            cmd.Parameters["c_u_NextFilter"].Value = ((NextFilter == null) ? ((object)(System.DBNull.Value)) : ((object)(NextFilter)));
+            cmd.Parameters["c_u_NextFilter"].Value = ((NextFilter == null) ? ((object)(System.DBNull.Value)) : NextFilter);
             cmd.Parameters.Add("c_u_LastScan", System.Data.Odbc.OdbcType.DateTime);
             // The whole nullable value is boxed when present. Boxing a Nullable with a value
             // yields the plain DateTime.
-            cmd.Parameters["c_u_LastScan"].Value = (LastScan.HasValue ? ((object)(LastScan)) : ((object)(System.DBNull.Value)));
+            cmd.Parameters["c_u_LastScan"].Value = (LastScan.HasValue ? ((object)(LastScan)) : System.DBNull.Value);
             cmd.Parameters.Add("c_id", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_id"].Value = ((object)(ID));
+            cmd.Parameters["c_id"].Value = ID;
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
             cmd.Dispose();
@@ -326,7 +326,7 @@ namespace signal.DB.IEvent {
                 }
                 else {
                     cmd.CommandText = (("SELECT \"c_id\", \"c_u_Name\", \"c_u_NextFilter\", \"c_u_LastScan\" FROM \"t_signal_u_Event\" LI" +
-                        "MIT " + (maxRowsToReturn.Value + ("" + ""))));
+                        "MIT " + maxRowsToReturn.Value));
                 }
             }
             else {
@@ -386,7 +386,7 @@ namespace signal.DB.IEvent {
                 }
                 else {
                     cmd.CommandText = (("SELECT \"c_id\", \"c_u_Name\", \"c_u_NextFilter\", \"c_u_LastScan\" FROM \"t_signal_u_Event" +
-                        "\" WHERE \"c_u_Name\"=? LIMIT " + (maxRowsToReturn.Value + ("" + ""))));
+                        "\" WHERE \"c_u_Name\"=? LIMIT " + maxRowsToReturn.Value));
                 }
             }
             else {
@@ -396,7 +396,7 @@ namespace signal.DB.IEvent {
             // A null Name is bound as SQL NULL. Under standard SQL comparison, "= NULL" is never
             // true, so it yields an empty array, not the events with a NULL name.
             cmd.Parameters.Add("1_Name", System.Data.Odbc.OdbcType.NVarChar);
-            cmd.Parameters["1_Name"].Value = ((Name == null) ? ((object)(System.DBNull.Value)) : ((object)(Name)));
+            cmd.Parameters["1_Name"].Value = ((Name == null) ? ((object)(System.DBNull.Value)) : Name);
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             System.Collections.Generic.List<returnListEventByName> _result = new System.Collections.Generic.List<returnListEventByName>();
             while (dr.Read()) {
@@ -459,27 +459,27 @@ namespace signal.DB.IEvent {
                 throw new System.Exception("Name must not be null!");
             }
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
-            cmd.Parameters["c_u_Name"].Value = ((object)(Name));
+            cmd.Parameters["c_u_Name"].Value = Name;
             if ((Url == null)) {
                 cmd.Dispose();
                 this.DBClose();
                 throw new System.Exception("Url must not be null!");
             }
             cmd.Parameters.Add("c_u_Url", System.Data.Odbc.OdbcType.NVarChar, 400);
-            cmd.Parameters["c_u_Url"].Value = ((object)(Url));
+            cmd.Parameters["c_u_Url"].Value = Url;
             cmd.Parameters.Add("c_u_Raised", System.Data.Odbc.OdbcType.DateTime);
-            cmd.Parameters["c_u_Raised"].Value = ((object)(Raised));
+            cmd.Parameters["c_u_Raised"].Value = Raised;
             if ((Identity == null)) {
                 cmd.Dispose();
                 this.DBClose();
                 throw new System.Exception("Identity must not be null!");
             }
             cmd.Parameters.Add("c_u_Identity", System.Data.Odbc.OdbcType.NVarChar, 255);
-            cmd.Parameters["c_u_Identity"].Value = ((object)(Identity));
+            cmd.Parameters["c_u_Identity"].Value = Identity;
             // EventID is stored as given. Nothing here checks that the event exists, so that
             // depends on the database schema.
             cmd.Parameters.Add("c_r_Event", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_r_Event"].Value = ((object)(EventID));
+            cmd.Parameters["c_r_Event"].Value = EventID;
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             // As in NewEvent, the MySQL ID comes from a second command on the same connection,
             // which must directly follow the insert.
@@ -514,7 +514,7 @@ namespace signal.DB.IEvent {
             System.Data.Odbc.OdbcCommand cmd = this.DBCreateCommand();
             cmd.CommandText = "delete from \"t_signal_u_Signal\" where \"c_id\" = ?";
             cmd.Parameters.Add("c_id", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_id"].Value = ((object)(ID));
+            cmd.Parameters["c_id"].Value = ID;
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
             cmd.Dispose();
@@ -537,7 +537,7 @@ namespace signal.DB.IEvent {
             cmd.CommandText = "select \"c_id\",\"c_u_Name\",\"c_u_Url\",\"c_u_Raised\",\"c_u_Result\",\"c_u_Identity\",\"" +
                 "c_u_State\",\"c_r_Event\" from \"t_signal_u_Signal\" where \"c_id\"= ?";
             cmd.Parameters.Add("c_id", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_id"].Value = ((object)(ID));
+            cmd.Parameters["c_id"].Value = ID;
             cmd.Connection = this._dbConnection;
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             int cnt = 0;
@@ -620,32 +620,32 @@ namespace signal.DB.IEvent {
                 throw new System.Exception("Name must not be null!");
             }
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
-            cmd.Parameters["c_u_Name"].Value = ((object)(Name));
+            cmd.Parameters["c_u_Name"].Value = Name;
             if ((Url == null)) {
                 cmd.Dispose();
                 this.DBClose();
                 throw new System.Exception("Url must not be null!");
             }
             cmd.Parameters.Add("c_u_Url", System.Data.Odbc.OdbcType.NVarChar, 400);
-            cmd.Parameters["c_u_Url"].Value = ((object)(Url));
+            cmd.Parameters["c_u_Url"].Value = Url;
             cmd.Parameters.Add("c_u_Raised", System.Data.Odbc.OdbcType.DateTime);
-            cmd.Parameters["c_u_Raised"].Value = ((object)(Raised));
+            cmd.Parameters["c_u_Raised"].Value = Raised;
             // Result is limited to 50 characters here, shorter than State and Identity at 255.
             cmd.Parameters.Add("c_u_Result", System.Data.Odbc.OdbcType.NVarChar, 50);
-            cmd.Parameters["c_u_Result"].Value = ((Result == null) ? ((object)(System.DBNull.Value)) : ((object)(Result)));
+            cmd.Parameters["c_u_Result"].Value = ((Result == null) ? ((object)(System.DBNull.Value)) : Result);
             if ((Identity == null)) {
                 cmd.Dispose();
                 this.DBClose();
                 throw new System.Exception("Identity must not be null!");
             }
             cmd.Parameters.Add("c_u_Identity", System.Data.Odbc.OdbcType.NVarChar, 255);
-            cmd.Parameters["c_u_Identity"].Value = ((object)(Identity));
+            cmd.Parameters["c_u_Identity"].Value = Identity;
             cmd.Parameters.Add("c_u_State", System.Data.Odbc.OdbcType.NVarChar, 255);
-            cmd.Parameters["c_u_State"].Value = ((State == null) ? ((object)(System.DBNull.Value)) : ((object)(State)));
+            cmd.Parameters["c_u_State"].Value = ((State == null) ? ((object)(System.DBNull.Value)) : State);
             cmd.Parameters.Add("c_r_Event", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_r_Event"].Value = ((object)(EventID));
+            cmd.Parameters["c_r_Event"].Value = EventID;
             cmd.Parameters.Add("c_id", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_id"].Value = ((object)(ID));
+            cmd.Parameters["c_id"].Value = ID;
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
             cmd.Dispose();
@@ -671,7 +671,7 @@ namespace signal.DB.IEvent {
                 }
                 else {
                     cmd.CommandText = (("SELECT \"c_id\", \"c_u_Name\", \"c_u_Url\", \"c_u_Raised\", \"c_u_Result\", \"c_u_Identit" +
-                        "y\", \"c_u_State\", \"c_r_Event\" FROM \"t_signal_u_Signal\" LIMIT " + (maxRowsToReturn.Value + ("" + ""))));
+                        "y\", \"c_u_State\", \"c_r_Event\" FROM \"t_signal_u_Signal\" LIMIT " + maxRowsToReturn.Value));
                 }
             }
             else {
@@ -756,8 +756,7 @@ namespace signal.DB.IEvent {
                 }
                 else {
                     cmd.CommandText = (("SELECT \"c_id\", \"c_u_Name\", \"c_u_Url\", \"c_u_Raised\", \"c_u_Result\", \"c_u_Identit" +
-                        "y\", \"c_u_State\", \"c_r_Event\" FROM \"t_signal_u_Signal\" WHERE \"c_r_Event\"=? LIMIT " + (maxRowsToReturn.Value + (""
-                        + ""))));
+                        "y\", \"c_u_State\", \"c_r_Event\" FROM \"t_signal_u_Signal\" WHERE \"c_r_Event\"=? LIMIT " + maxRowsToReturn.Value));
                 }
             }
             else {
@@ -767,7 +766,7 @@ namespace signal.DB.IEvent {
             // The limit is appended as text before the ? marker is bound, so the single bound
             // parameter is always the event ID.
             cmd.Parameters.Add("1_EventID", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["1_EventID"].Value = ((object)(EventID));
+            cmd.Parameters["1_EventID"].Value = EventID;
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             System.Collections.Generic.List<returnListSignalByEvent> _result = new System.Collections.Generic.List<returnListSignalByEvent>();
             while (dr.Read()) {
@@ -847,7 +846,7 @@ namespace signal.DB.IEvent {
                 else {
                     cmd.CommandText = (("SELECT \"c_id\", \"c_u_Name\", \"c_u_Url\", \"c_u_Raised\", \"c_u_Result\", \"c_u_Identit" +
                         "y\", \"c_u_State\", \"c_r_Event\" FROM \"t_signal_u_Signal\" WHERE \"c_u_Name\"=? and \"c_u_Identity\"" +
-                        "=? ORDER BY \"c_id\" desc  LIMIT " + (maxRowsToReturn.Value + ("" + ""))));
+                        "=? ORDER BY \"c_id\" desc  LIMIT " + maxRowsToReturn.Value));
                 }
             }
             else {
@@ -858,9 +857,9 @@ namespace signal.DB.IEvent {
             // Binding order is Name then Identity, matching the order of the two ? markers. A null
             // in either one matches no rows.
             cmd.Parameters.Add("1_Name", System.Data.Odbc.OdbcType.NVarChar);
-            cmd.Parameters["1_Name"].Value = ((Name == null) ? ((object)(System.DBNull.Value)) : ((object)(Name)));
+            cmd.Parameters["1_Name"].Value = ((Name == null) ? ((object)(System.DBNull.Value)) : Name);
             cmd.Parameters.Add("2_Identity", System.Data.Odbc.OdbcType.NVarChar);
-            cmd.Parameters["2_Identity"].Value = ((Identity == null) ? ((object)(System.DBNull.Value)) : ((object)(Identity)));
+            cmd.Parameters["2_Identity"].Value = ((Identity == null) ? ((object)(System.DBNull.Value)) : Identity);
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             System.Collections.Generic.List<returnListSignalByNameIdentity> _result = new System.Collections.Generic.List<returnListSignalByNameIdentity>();
             while (dr.Read()) {
@@ -933,9 +932,9 @@ namespace signal.DB.IEvent {
             System.Data.Odbc.OdbcCommand cmd = this.DBCreateCommand();
             cmd.CommandText = "update \"t_signal_u_Event\" set \"c_u_NextFilter\"=? where \"c_id\" = ?";
             cmd.Parameters.Add("c_u_NextFilter", System.Data.Odbc.OdbcType.NVarChar, 255);
-            cmd.Parameters["c_u_NextFilter"].Value = ((NextFilter == null) ? ((object)(System.DBNull.Value)) : ((object)(NextFilter)));
+            cmd.Parameters["c_u_NextFilter"].Value = ((NextFilter == null) ? ((object)(System.DBNull.Value)) : NextFilter);
             cmd.Parameters.Add("c_id", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_id"].Value = ((object)(ID));
+            cmd.Parameters["c_id"].Value = ID;
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
             cmd.Dispose();
@@ -956,9 +955,9 @@ namespace signal.DB.IEvent {
             System.Data.Odbc.OdbcCommand cmd = this.DBCreateCommand();
             cmd.CommandText = "update \"t_signal_u_Event\" set \"c_u_LastScan\"=? where \"c_id\" = ?";
             cmd.Parameters.Add("c_u_LastScan", System.Data.Odbc.OdbcType.DateTime);
-            cmd.Parameters["c_u_LastScan"].Value = (LastScan.HasValue ? ((object)(LastScan)) : ((object)(System.DBNull.Value)));
+            cmd.Parameters["c_u_LastScan"].Value = (LastScan.HasValue ? ((object)(LastScan)) : System.DBNull.Value);
             cmd.Parameters.Add("c_id", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_id"].Value = ((object)(ID));
+            cmd.Parameters["c_id"].Value = ID;
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
             cmd.Dispose();
@@ -990,9 +989,9 @@ namespace signal.DB.IEvent {
                 throw new System.Exception("Name must not be null!");
             }
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
-            cmd.Parameters["c_u_Name"].Value = ((object)(Name));
+            cmd.Parameters["c_u_Name"].Value = Name;
             cmd.Parameters.Add("c_u_NextFilter", System.Data.Odbc.OdbcType.NVarChar, 255);
-            cmd.Parameters["c_u_NextFilter"].Value = ((NextFilter == null) ? ((object)(System.DBNull.Value)) : ((object)(NextFilter)));
+            cmd.Parameters["c_u_NextFilter"].Value = ((NextFilter == null) ? ((object)(System.DBNull.Value)) : NextFilter);
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             if (this._dbConnection.Driver.ToLower().StartsWith("myodbc")) {
                 dr.Close();
@@ -1022,31 +1021,20 @@ namespace signal.DB.IEvent {
         /// </summary>
         public returnGetEventByName GetEventByName(string Name) {
             returnGetEventByName rv = new returnGetEventByName();
-            System.Collections.Generic.List<returnGetEventByName> _listResult = new System.Collections.Generic.List<returnGetEventByName>();
-            returnGetEventByName _rowresult = new returnGetEventByName();
-            bool _result = false;
             if ((Name == null)) {
                 throw new System.Exception("Name must not be null!");
             }
             // Asking for two rows, not one, is what lets duplicate names be seen. With a limit of
             // 1, a duplicate would go unnoticed. Opening and closing the connection is left to
             // ListEventByName.
-            returnListEventByName[] _tmpResult = this.ListEventByName(new System.Nullable<int>(2), Name);
-            if ((_tmpResult.Length != 1)) {
+            returnListEventByName[] _rows = this.ListEventByName(new System.Nullable<int>(2), Name);
+            if ((_rows.Length != 1)) {
                 throw new System.Exception("Scalar operation did not return one row!");
             }
-            int _tmpIdx = 0;
-            _rowresult.ID = _tmpResult[_tmpIdx].ID;
-            _rowresult.Name = _tmpResult[_tmpIdx].Name;
-            _rowresult.NextFilter = _tmpResult[_tmpIdx].NextFilter;
-            _rowresult.LastScan = _tmpResult[_tmpIdx].LastScan;
-            _result = true;
-            if (_result) {
-                _listResult.Add(_rowresult);
-            }
-            // After the length check, the list always holds exactly one row, so the first entry is
-            // what gets returned.
-            rv = ((_listResult.Count <= 0) ? new returnGetEventByName() : _listResult[0]);
+            rv.ID = _rows[0].ID;
+            rv.Name = _rows[0].Name;
+            rv.NextFilter = _rows[0].NextFilter;
+            rv.LastScan = _rows[0].LastScan;
             return rv;
         }
         
@@ -1072,27 +1060,27 @@ namespace signal.DB.IEvent {
                 throw new System.Exception("Name must not be null!");
             }
             cmd.Parameters.Add("c_u_Name", System.Data.Odbc.OdbcType.NVarChar, 100);
-            cmd.Parameters["c_u_Name"].Value = ((object)(Name));
+            cmd.Parameters["c_u_Name"].Value = Name;
             if ((Url == null)) {
                 cmd.Dispose();
                 this.DBClose();
                 throw new System.Exception("Url must not be null!");
             }
             cmd.Parameters.Add("c_u_Url", System.Data.Odbc.OdbcType.NVarChar, 400);
-            cmd.Parameters["c_u_Url"].Value = ((object)(Url));
+            cmd.Parameters["c_u_Url"].Value = Url;
             cmd.Parameters.Add("c_u_Raised", System.Data.Odbc.OdbcType.DateTime);
-            cmd.Parameters["c_u_Raised"].Value = ((object)(Raised));
+            cmd.Parameters["c_u_Raised"].Value = Raised;
             if ((Identity == null)) {
                 cmd.Dispose();
                 this.DBClose();
                 throw new System.Exception("Identity must not be null!");
             }
             cmd.Parameters.Add("c_u_Identity", System.Data.Odbc.OdbcType.NVarChar, 255);
-            cmd.Parameters["c_u_Identity"].Value = ((object)(Identity));
+            cmd.Parameters["c_u_Identity"].Value = Identity;
             cmd.Parameters.Add("c_u_State", System.Data.Odbc.OdbcType.NVarChar, 255);
-            cmd.Parameters["c_u_State"].Value = ((State == null) ? ((object)(System.DBNull.Value)) : ((object)(State)));
+            cmd.Parameters["c_u_State"].Value = ((State == null) ? ((object)(System.DBNull.Value)) : State);
             cmd.Parameters.Add("c_r_Event", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_r_Event"].Value = ((object)(EventID));
+            cmd.Parameters["c_r_Event"].Value = EventID;
             System.Data.Odbc.OdbcDataReader dr = cmd.ExecuteReader();
             if (this._dbConnection.Driver.ToLower().StartsWith("myodbc")) {
                 dr.Close();
@@ -1126,9 +1114,9 @@ namespace signal.DB.IEvent {
             System.Data.Odbc.OdbcCommand cmd = this.DBCreateCommand();
             cmd.CommandText = "update \"t_signal_u_Signal\" set \"c_u_Result\"=? where \"c_id\" = ?";
             cmd.Parameters.Add("c_u_Result", System.Data.Odbc.OdbcType.NVarChar, 50);
-            cmd.Parameters["c_u_Result"].Value = ((Result == null) ? ((object)(System.DBNull.Value)) : ((object)(Result)));
+            cmd.Parameters["c_u_Result"].Value = ((Result == null) ? ((object)(System.DBNull.Value)) : Result);
             cmd.Parameters.Add("c_id", System.Data.Odbc.OdbcType.BigInt);
-            cmd.Parameters["c_id"].Value = ((object)(ID));
+            cmd.Parameters["c_id"].Value = ID;
             cmd.Connection = this._dbConnection;
             rv = cmd.ExecuteNonQuery();
             cmd.Dispose();
