@@ -322,13 +322,13 @@ namespace Marshal.XmlEditor.Engine.Operations
 
 		static bool ValidNameStartChar(int c)
 		{
-			if (c.CompareTo((int)'A') >= 0 && c.CompareTo((int)'Z') <= 0)
+			if (c.CompareTo('A') >= 0 && c.CompareTo('Z') <= 0)
 				return true;
 
-			if (c.CompareTo((int)'a') >= 0 && c.CompareTo((int)'z') <= 0)
+			if (c.CompareTo('a') >= 0 && c.CompareTo('z') <= 0)
 				return true;
 
-			if (c.CompareTo((int)'_') == 0)
+			if (c.CompareTo('_') == 0)
 				return true;
 
 			// These ranges are the NameStartChar ranges of the XML specification; chars from a
@@ -354,15 +354,15 @@ namespace Marshal.XmlEditor.Engine.Operations
 		static bool ValidNameChar(int c)
 		{
 			if (ValidNameStartChar(c))
-				return true; ;
-
-			if (c.CompareTo((int)'-') == 0)
 				return true;
 
-			if (c.CompareTo((int)'.') == 0)
+			if (c.CompareTo('-') == 0)
 				return true;
 
-			if (c.CompareTo((int)'0') >= 0 && c.CompareTo((int)'9') <= 0)
+			if (c.CompareTo('.') == 0)
+				return true;
+
+			if (c.CompareTo('0') >= 0 && c.CompareTo('9') <= 0)
 				return true;
 
 			if (c == 0XB7 || (c >= 0X0300 && c <= 0X036F) || (c >= 0X203F && c <= 0X2040))
@@ -382,10 +382,10 @@ namespace Marshal.XmlEditor.Engine.Operations
 			string str = "";
 			if (type == typeof(DBNull) || value == null) str = "";
 			else if (type == typeof(byte[])) str = Convert.ToBase64String((byte[])value);
-			else if (type == typeof(bool) || type == typeof(System.Boolean)) str = value.ToString().ToLower();
+			else if (type == typeof(bool)) str = value.ToString().ToLower();
 			else if (type == typeof(float)) str = ((float)value).ToString(CultureInfo.InvariantCulture);
 			else if (type == typeof(double)) str = ((double)value).ToString(CultureInfo.InvariantCulture);
-			else if (type == typeof(decimal) || type == typeof(System.Decimal)) str = ((decimal)value).ToString(CultureInfo.InvariantCulture);
+			else if (type == typeof(decimal)) str = ((decimal)value).ToString(CultureInfo.InvariantCulture);
 			else if (type == typeof(DateTime)) str = ((DateTime)value).ToString("s", CultureInfo.InvariantCulture);
 			else if (type == typeof(Guid)) str = value.ToString();
 			else str = value.ToString();
