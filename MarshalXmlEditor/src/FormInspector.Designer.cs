@@ -27,21 +27,21 @@ namespace Marshal.XmlEditor
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormInspector));
-			this.label1 = new System.Windows.Forms.Label();
+			this.labelAssemblyFile = new System.Windows.Forms.Label();
 			this.comboBoxAssemblies = new System.Windows.Forms.ComboBox();
 			this.buttonBrowse = new System.Windows.Forms.Button();
-			this.webBrowser1 = new System.Windows.Forms.WebBrowser();
+			this.webBrowser = new System.Windows.Forms.WebBrowser();
 			this.buttonClose = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
-			// label1
+			// labelAssemblyFile
 			// 
-			this.label1.AutoSize = true;
-			this.label1.Location = new System.Drawing.Point(12, 9);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(67, 13);
-			this.label1.TabIndex = 0;
-			this.label1.Text = "Assembly file";
+			this.labelAssemblyFile.AutoSize = true;
+			this.labelAssemblyFile.Location = new System.Drawing.Point(12, 9);
+			this.labelAssemblyFile.Name = "labelAssemblyFile";
+			this.labelAssemblyFile.Size = new System.Drawing.Size(67, 13);
+			this.labelAssemblyFile.TabIndex = 0;
+			this.labelAssemblyFile.Text = "Assembly file";
 			// 
 			// comboBoxAssemblies
 			// 
@@ -66,16 +66,16 @@ namespace Marshal.XmlEditor
 			this.buttonBrowse.UseVisualStyleBackColor = true;
 			this.buttonBrowse.Click += new System.EventHandler(this.buttonBrowse_Click);
 			// 
-			// webBrowser1
+			// webBrowser
 			// 
-			this.webBrowser1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+			this.webBrowser.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right));
-			this.webBrowser1.Location = new System.Drawing.Point(15, 47);
-			this.webBrowser1.MinimumSize = new System.Drawing.Size(20, 20);
-			this.webBrowser1.Name = "webBrowser1";
-			this.webBrowser1.Size = new System.Drawing.Size(808, 563);
-			this.webBrowser1.TabIndex = 3;
+			this.webBrowser.Location = new System.Drawing.Point(15, 47);
+			this.webBrowser.MinimumSize = new System.Drawing.Size(20, 20);
+			this.webBrowser.Name = "webBrowser";
+			this.webBrowser.Size = new System.Drawing.Size(808, 563);
+			this.webBrowser.TabIndex = 3;
 			// 
 			// buttonClose
 			// 
@@ -94,10 +94,10 @@ namespace Marshal.XmlEditor
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(835, 652);
 			this.Controls.Add(this.buttonClose);
-			this.Controls.Add(this.webBrowser1);
+			this.Controls.Add(this.webBrowser);
 			this.Controls.Add(this.buttonBrowse);
 			this.Controls.Add(this.comboBoxAssemblies);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.labelAssemblyFile);
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.Name = "FormInspector";
 			this.Text = "Plugin inspector";
@@ -106,10 +106,10 @@ namespace Marshal.XmlEditor
 			this.PerformLayout();
 		}
 		#endregion
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label labelAssemblyFile;
 		private System.Windows.Forms.ComboBox comboBoxAssemblies;
 		private System.Windows.Forms.Button buttonBrowse;
-		private System.Windows.Forms.WebBrowser webBrowser1;
+		private System.Windows.Forms.WebBrowser webBrowser;
 		private System.Windows.Forms.Button buttonClose;
 	}
 }

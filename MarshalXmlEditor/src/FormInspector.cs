@@ -119,7 +119,7 @@ namespace Marshal.XmlEditor
 				{
 					html.Add("<div class=\"classes\">");
 					// The perform method, if there is one, is listed before the listener methods.
-					custAssembly.ListClasses().ForEach(delegate(CustomInspector.CustomAssembly.CustomClass custClass)
+					classes.ForEach(delegate(CustomInspector.CustomAssembly.CustomClass custClass)
 					{
 						html.Add("<div class=\"assemblyClass\">");
 						html.Add("<div class=\"classHeader\">");
@@ -137,8 +137,7 @@ namespace Marshal.XmlEditor
 						}
 						if (custClass.ListenerMethods.Count > 0)
 						{
-							List<MethodInfo> listenerMethods = custClass.ListenerMethods;
-							listenerMethods.ForEach(delegate(MethodInfo mi)
+							custClass.ListenerMethods.ForEach(delegate(MethodInfo mi)
 							{
 								html.Add("<div class=\"method\">");
 								html.Add(string.Format("<div class=\"methodName\">{0}</div>", mi.Name));
@@ -163,7 +162,7 @@ namespace Marshal.XmlEditor
 				"</body>",
 				"</html>"
 			});
-			this.webBrowser1.DocumentText = string.Join("\r\n", html.ToArray());
+			this.webBrowser.DocumentText = string.Join("\r\n", html.ToArray());
 		}
 		private void buttonClose_Click(object sender, EventArgs e)
 		{
