@@ -147,22 +147,20 @@ namespace Marshal.XmlEditor.Engine
         protected virtual void RunOperations(Cursor cursor, FileInfo file)
         {
             Document document = new Document(file, _namespaces, _ignoreChanges, _listener.GetCodeObject());
+            // With no document namespace configured, every file is processed; otherwise the
+            // root element's namespace must match exactly.
+            if (String.IsNullOrEmpty(_documentNamespace) ||
+                String.Compare(_documentNamespace, document.Doc.DocumentElement.NamespaceURI) == 0)
             {
-                // With no document namespace configured, every file is processed; otherwise the
-                // root element's namespace must match exactly.
-                if (String.IsNullOrEmpty(_documentNamespace) ||
-                    String.Compare(_documentNamespace, document.Doc.DocumentElement.NamespaceURI) == 0)
+                cursor.Event(Cursor.ECursorState.PROCESSING, file);
+                _rootOperations.ForEach(delegate(Operation operation)
                 {
-                    cursor.Event(Cursor.ECursorState.PROCESSING, file);
-                    _rootOperations.ForEach(delegate(Operation operation)
-                    {
-                        operation.Run(document.Doc.DocumentElement, document);
-                    });
-                    // Saving comes after all root operations, so an exception from one, such as a
-                    // RequireException, leaves the file unsaved and skips PROCESSED.
-                    document.SaveIfChanged(); 
-                    cursor.Event(Cursor.ECursorState.PROCESSED, file);
-                }
+                    operation.Run(document.Doc.DocumentElement, document);
+                });
+                // Saving comes after all root operations, so an exception from one, such as a
+                // RequireException, leaves the file unsaved and skips PROCESSED.
+                document.SaveIfChanged(); 
+                cursor.Event(Cursor.ECursorState.PROCESSED, file);
             }
         }
 
